@@ -1,0 +1,4 @@
+namespace DinosaurVocabularySlaughter.Data
+{
+    public enum Difficulty { Easy, Normal, Hard }
+}

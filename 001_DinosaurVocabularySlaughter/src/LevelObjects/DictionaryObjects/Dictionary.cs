@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using System.Xml;
+
+using GameGlobals;
+
+namespace DinosaurVocabularySlaughter.LevelObjects.DictionaryObjects {
+    public class Dictionary {
+        private char[,] words;
+        private Dictionary<char, LetterInfo> letterInfos;
+        private List<char> consonantLetters;
+        private List<char> vowelLetters;
+        private static Dictionary instance;
+
+        public static Dictionary Instance { get { if(instance == null) { instance = new Dictionary(); Dictionary.Load(out instance.words, out instance.letterInfos); } return instance; } }
+        public Dictionary<char, LetterInfo> LetterInfos { get { return letterInfos; } }
+
+        public Dictionary() {
+            consonantLetters = new List<char>();
+            vowelLetters = new List<char>();
+        }
+
+        private bool BinarySearch(char[] word, int left, int right) {
+            bool found;
+
+            if(left > right) {
+                found = false;
+            } else {
+                int mid = (left + right) / 2;
+                int i;
+
+                for(i = 0; i <= words.GetUpperBound(1) && i < word.Length; i++) {
+                    if(words[mid, i] > word[i]) {
+                        found = BinarySearch(word, left, mid - 1);
+                        return found;
+                    } else if(words[mid, i] < word[i]) {
+                        found = BinarySearch(word, mid + 1, right);
+                        return found;
+                    }
+                }
+
+                if(words[mid, i] == 0 && i < word.Length) {
+                    found = BinarySearch(word, mid + 1, right);
+                    return found;
+                } else if(words[mid, i] != 0 && i >= word.Length) {
+                    found = BinarySearch(word, left, mid - 1);
+                    return found;
+                }
+                
+                found = true;
+            }
+
+            return found;
+        }
+
+        public bool Contains(string word) {
+            return BinarySearch(word.ToCharArray(), 0, words.GetUpperBound(0));
+        }
+
+        private static void Load(out char[,] wordArray, out Dictionary<char, LetterInfo> letterInfos) {
+            /* Load wordArray */
+            FileStream stream = new FileStream(@"Content\Words\Words.txt", FileMode.Open, FileAccess.Read);
+            StreamReader reader = new StreamReader(stream);
+            wordArray = new char[439081, 45];
+            string dummyString;
+            int dummyInt = 0;
+
+            while((dummyString = reader.ReadLine()) != null) {
+                for(int j = 0; j < dummyString.Length; j++) {
+                    wordArray[dummyInt, j] = dummyString[j];
+                }
+                dummyInt++;
+            }
+
+            reader.Close();
+            stream.Close();
+
+            /* Load letterInfos */
+            XmlDocument document = new XmlDocument();
+            document.Load(@"Content\Words\Letters.xml");
+
+            letterInfos = new Dictionary<char, LetterInfo>();
+
+            foreach(XmlNode node in document.DocumentElement.ChildNodes) {
+                letterInfos[node.Attributes["Name"].Value[0]] = new LetterInfo(Convert.ToInt32(node.InnerText), Convert.ToInt32(node.Attributes["Points"].Value));
+            }
+        }
+
+        public void FillLetters() {
+            foreach(char letter in this.letterInfos.Keys) {
+                for(int i = 0; i < letterInfos[letter].Count; i++) {
+                    if(IsVowel(letter)) {
+                        vowelLetters.Add(letter);
+                    } else {
+                        consonantLetters.Add(letter);
+                    }
+                }
+            }
+        }
+
+        public char GenerateLetter(bool consonant) {
+            if(this.consonantLetters.Count == 0 || this.vowelLetters.Count == 0) {
+                this.FillLetters();
+            }
+            List<char> Letters = consonant ? this.consonantLetters : this.vowelLetters;
+            char letter;
+            int index = Globals.Instance.Random.Next(Letters.Count);
+
+            letter = Letters[index];
+            Letters.RemoveAt(index);
+
+            return letter;
+        }
+
+        public bool IsVowel(char c) {
+            return "aeiou".Contains(c);
+        }
+
+        public string GetRandomWord() {
+            string word;
+            int num = Globals.Instance.Random.Next(words.GetUpperBound(0));
+
+            word = "";
+
+            for(int i = 0; words[num, i] != '\0' && i < words.GetUpperBound(1); i++) {
+                word += words[num, i];
+            }
+            return word;
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace DinosaurVocabularySlaughter.LevelObjects
+{
+    public delegate void OnBubbleStateChange(Bubble bubble);
+}

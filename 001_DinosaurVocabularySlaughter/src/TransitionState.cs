@@ -1,0 +1,4 @@
+namespace DinosaurVocabularySlaughter
+{
+    public enum TransitionState { IntroSequence, None, FadingBlackScreenIn, FadingBlackScreenOut }
+}

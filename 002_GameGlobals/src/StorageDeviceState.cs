@@ -1,0 +1,9 @@
+namespace GameGlobals
+{
+    public enum StorageDeviceState
+    {
+        NoSelection,
+        DoNotSave,
+        Selected
+    }
+}
