@@ -145,9 +145,9 @@ namespace DinosaurVocabularySlaughter
 
             // Handle trials
             if (Guide.IsTrialMode)
-                if (GameGlobals.Globals.Instance.StorageDeviceState != GameGlobals.StorageDeviceState.Cancelled)
+                if (GameGlobals.Globals.Instance.StorageDeviceState != GameGlobals.StorageDeviceState.DoNotSave)
                 {
-                    GameGlobals.Globals.Instance.StorageDeviceState = GameGlobals.StorageDeviceState.Cancelled;
+                    GameGlobals.Globals.Instance.StorageDeviceState = GameGlobals.StorageDeviceState.DoNotSave;
 
                     GameData.Instance = new GameData();
                 }
@@ -169,7 +169,7 @@ namespace DinosaurVocabularySlaughter
 
                 // Check if we need to show the storage device selector
                 if (Guide.IsTrialMode == false &&
-                    GameGlobals.Globals.Instance.StorageDeviceState == GameGlobals.StorageDeviceState.None &&
+                    GameGlobals.Globals.Instance.StorageDeviceState == GameGlobals.StorageDeviceState.NoSelection &&
                     gamer != null)
                 {
                     if (result == null)
@@ -199,11 +199,11 @@ namespace DinosaurVocabularySlaughter
                             if (storageDevice != null)
                             {
                                 GameGlobals.Globals.Instance.StorageDevice = storageDevice;
-                                GameGlobals.Globals.Instance.StorageDeviceState = GameGlobals.StorageDeviceState.Chosen;
+                                GameGlobals.Globals.Instance.StorageDeviceState = GameGlobals.StorageDeviceState.Selected;
                             }
                             else
                             {
-                                GameGlobals.Globals.Instance.StorageDeviceState = GameGlobals.StorageDeviceState.Cancelled;
+                                GameGlobals.Globals.Instance.StorageDeviceState = GameGlobals.StorageDeviceState.DoNotSave;
                             }
 
                             GameData.Instance = new GameData();
@@ -220,7 +220,7 @@ namespace DinosaurVocabularySlaughter
                     gamer != null &&
                     GameData.Instance != null &&
                     (Guide.IsTrialMode ||
-                    GameGlobals.Globals.Instance.StorageDeviceState != GameGlobals.StorageDeviceState.None))
+                    GameGlobals.Globals.Instance.StorageDeviceState != GameGlobals.StorageDeviceState.NoSelection))
                 {
                     GameData.Instance.SignPlayer(gamer.Gamertag);
                     GameData.CurrentPlayer.SetMasterVolumes();
@@ -232,7 +232,7 @@ namespace DinosaurVocabularySlaughter
                 }
             }
 
-            if (level.CurrentNextState != Level.NextState.NONE ||
+            if (level.CurrentNextState != Level.NextState.None ||
                 transitionState != TransitionState.None)
             {
                 switch (transitionState)
@@ -264,7 +264,7 @@ namespace DinosaurVocabularySlaughter
 
                                     GameData.CurrentPlayer = null;
                                     GameGlobals.Globals.Instance.PlayerIndex = null;
-                                    GameGlobals.Globals.Instance.StorageDeviceState = GameGlobals.StorageDeviceState.None;
+                                    GameGlobals.Globals.Instance.StorageDeviceState = GameGlobals.StorageDeviceState.NoSelection;
 
                                     level = new Level(graphics, gamepadInputComponent, menus, Level.State.ShowingStartScreen);
                                     break;
@@ -277,13 +277,13 @@ namespace DinosaurVocabularySlaughter
                                         gamepadInputComponent,
                                         menus,
                                         GameData.CurrentPlayer.CurrentLevel == 0 ?
-                                            Level.State.ShowingSecretHorseLevel :
+                                            Level.State.Tutorial :
                                             GameData.CurrentPlayer.CurrentLevel == 31 ?
-                                                Level.State.ShowingFinalBossLevel :
-                                                Level.State.ShowingLevel,
+                                                Level.State.EndSequence :
+                                                Level.State.Normal,
                                         ((GameData.CurrentPlayer.CurrentLevel == 0) || (GameData.CurrentPlayer.CurrentLevel % 4 != 0)) ?
                                             Level.GameMode.Normal :
-                                            Level.GameMode.Spiral);
+                                            Level.GameMode.BonusRound);
                                     break;
 
                                 case Level.NextState.MainMenu:
@@ -340,7 +340,7 @@ namespace DinosaurVocabularySlaughter
                     level.Draw();
 
                     // Draw the black screen if we need to
-                    blackScreenSpriteBatch.Begin();
+                    blackScreenSpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                     blackScreenSpriteBatch.Draw(blackScreenTexture, Vector2.Zero, blackScreenColor);
                     blackScreenSpriteBatch.End();
                     break;

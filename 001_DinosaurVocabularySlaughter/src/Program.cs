@@ -1,6 +1,5 @@
 namespace DinosaurVocabularySlaughter
 {
-#if WINDOWS || XBOX
     /// <summary>
     /// The main class.
     /// </summary>
@@ -11,11 +10,11 @@ namespace DinosaurVocabularySlaughter
         /// </summary>
         static void Main(string[] args)
         {
+            System.IO.Directory.SetCurrentDirectory(System.AppContext.BaseDirectory);
             using (DinosaurGame game = new DinosaurGame())
             {
                 game.Run();
             }
         }
     }
-#endif
 }

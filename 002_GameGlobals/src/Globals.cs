@@ -189,7 +189,7 @@ namespace GameGlobals
           string tempString;
 
           // Items.
-          di = new DirectoryInfo("Content\\Textures\\Level\\Props");
+          di = new DirectoryInfo("Content/Textures/Level/Props");
           rgFiles = di.GetFiles("*.*");
           foreach (FileInfo fi in rgFiles)
           {
@@ -201,7 +201,7 @@ namespace GameGlobals
           Textures["BlackScreen"] = new GameTexture(ContentManager.Load<Texture2D>("Textures\\BlackScreen"));
 
           // Gamepad.
-          di = new DirectoryInfo("Content\\Textures\\Gamepad\\");
+          di = new DirectoryInfo("Content/Textures/Gamepad/");
           rgFiles = di.GetFiles("*.*");
           foreach (FileInfo fi in rgFiles)
           {

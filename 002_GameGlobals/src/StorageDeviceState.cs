@@ -4,6 +4,7 @@ namespace GameGlobals
     {
         NoSelection,
         DoNotSave,
-        Selected
+        Selected,
+        Retry
     }
 }

@@ -1,4 +1,3 @@
-using DinosaurVocabularySlaughter.Content;
 using DinosaurVocabularySlaughter.CutSequences;
 using DinosaurVocabularySlaughter.Input;
 using Microsoft.Xna.Framework;
@@ -34,7 +33,7 @@ namespace DinosaurVocabularySlaughter.CutSequences
         }
         public void Draw()
         {
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             foreach (CutObject cutObject in cutObjects)
             {
                 cutObject.Draw(spriteBatch);

@@ -1,4 +1,3 @@
-using DinosaurVocabularySlaughter.Content;
 using DinosaurVocabularySlaughter.CutSequences;
 using DinosaurVocabularySlaughter.Input;
 using Microsoft.Xna.Framework;

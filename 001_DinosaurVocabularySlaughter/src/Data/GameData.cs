@@ -79,9 +79,9 @@ namespace DinosaurVocabularySlaughter.Data
                     {
                         sc = GameGlobals.Globals.Instance.StorageDevice.OpenContainer("Dinosaur");
 
-                        if (File.Exists(sc.Path + "\\Content\\PlayerData\\PlayerData.xml"))
+                        if (File.Exists(sc.Path + "/Content/PlayerData/PlayerData.xml"))
                         {
-                            fileName = sc.Path + "\\Content\\PlayerData\\PlayerData.xml";
+                            fileName = sc.Path + "/Content/PlayerData/PlayerData.xml";
                         }
                     }
                 }
@@ -91,7 +91,7 @@ namespace DinosaurVocabularySlaughter.Data
 
                 if (fileName == null)
                 {
-                    fileName = "Content\\PlayerData\\PlayerData.xml";
+                    fileName = "Content/PlayerData/PlayerData.xml";
                 }
 
                 FileStream fs = File.Open(fileName, FileMode.Open, FileAccess.Read);
@@ -179,7 +179,7 @@ namespace DinosaurVocabularySlaughter.Data
                 {
                     StorageContainer sc = GameGlobals.Globals.Instance.StorageDevice.OpenContainer("Dinosaur");
 
-                    string savePath = sc.Path + "\\Content\\PlayerData\\";
+                    string savePath = sc.Path + "/Content/PlayerData/";
                     if (!Directory.Exists(savePath)) { Directory.CreateDirectory(savePath); }
 
                     doc.Save(savePath + "PlayerData.xml");

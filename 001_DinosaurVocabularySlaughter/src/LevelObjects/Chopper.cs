@@ -12,9 +12,7 @@ using DinosaurVocabularySlaughter.LevelObjects.DictionaryObjects;
 using DinosaurVocabularySlaughter.LevelObjects.PlayerObjects;
 using DinosaurVocabularySlaughter.Data;
 using GameGlobals;
-using DinosaurVocabularySlaughter.Screens;
 using Microsoft.Xna.Framework.Input;
-using DinosaurVocabularySlaughter.Data.Objects;
 
 namespace DinosaurVocabularySlaughter.LevelObjects
 {

@@ -20,7 +20,6 @@ using FarseerGames.FarseerPhysics.Dynamics.Joints;
 using FarseerGames.FarseerPhysics.Collisions;
 using FarseerGames.FarseerPhysics.Factories;
 using FarseerGames.FarseerPhysics;
-using FarseerGames.FarseerPhysics.Mathematics;
 using ProjectMercury;
 using ProjectMercury.Emitters;
 using ProjectMercury.Modifiers;
@@ -85,7 +84,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
                     case State.ShowingMainMenu:
                         ActiveMenu = menus["Main"];
                         if (MediaPlayer.Queue.ActiveSong == null ||
-                            MediaPlayer.Queue.ActiveSong.Name != @"Sound\Song\MainTheme")
+                            MediaPlayer.Queue.ActiveSong.Name != "MainTheme")
                         {
                             Globals.Instance.PlaySong("MainTheme");
                         }
@@ -124,7 +123,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
                             }
                         }
                         else if (MediaPlayer.Queue.ActiveSong != null &&
-                            MediaPlayer.Queue.ActiveSong.Name == @"Sound\Song\MainTheme")
+                            MediaPlayer.Queue.ActiveSong.Name == "MainTheme")
                         {
                             MediaPlayer.Stop();
                         }
@@ -1191,7 +1190,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
 
         public void Draw()
         {
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             background.Draw(spriteBatch);
 
             foreach (Prop prop in Props)

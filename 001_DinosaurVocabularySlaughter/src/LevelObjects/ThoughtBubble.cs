@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 
 using FarseerGames.FarseerPhysics;
 using FarseerGames.FarseerPhysics.Collisions;
-using FarseerGames.FarseerPhysics.Controllers;
 using FarseerGames.FarseerPhysics.Dynamics;
 using FarseerGames.FarseerPhysics.Factories;
 
@@ -34,6 +33,69 @@ namespace DinosaurVocabularySlaughter.LevelObjects
     private DateTime poppingStartTime;
     private bool isPopping;
 
+    /// <summary>
+    /// Creates a thought bubble saying the text in at most 3 lines, with a static body
+    /// that collides with bubbles but not with the building.
+    /// </summary>
+    /// <param name="text">The sentence.</param>
+    public ThoughtBubble(string text)
+    {
+      const float maxLineWidth = 200;
+
+      SpriteFont font = GameGlobals.Globals.Instance.Fonts["PeopleSpeak"];
+
+      string[] words = text.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+      if (words.Length == 0)
+      {
+        words = new string[] { "" };
+      }
+
+      // Split the words into lines of about the same width
+      float textWidth = font.MeasureString(string.Join(" ", words)).X;
+      int lineCount = Math.Min(Math.Min(3, words.Length), Math.Max(1, (int)Math.Ceiling(textWidth / maxLineWidth)));
+      float targetWidth = textWidth / lineCount;
+
+      List<string> lines = new List<string>();
+      string line = "";
+      foreach (string word in words)
+      {
+        float width = font.MeasureString(line).X;
+        float widthWithWord = font.MeasureString(line + " " + word).X;
+
+        if (line.Length > 0 && lines.Count < lineCount - 1 && widthWithWord - targetWidth > targetWidth - width)
+        {
+          lines.Add(line);
+          line = word;
+        }
+        else
+        {
+          line = line.Length == 0 ? word : line + " " + word;
+        }
+      }
+      lines.Add(line);
+
+      textLines = lines.ToArray();
+      dimensions = new Vector2[textLines.Length];
+
+      float bodyWidth = 0;
+      float bodyHeight = 0;
+      for (int i = 0; i < textLines.Length; i++)
+      {
+        dimensions[i] = font.MeasureString(textLines[i]);
+        bodyWidth = Math.Max(bodyWidth, dimensions[i].X);
+        bodyHeight += dimensions[i].Y - 8;
+      }
+      bodyWidth += 16;
+      bodyHeight += 16;
+
+      // Categorised as the building's columns (which only collide with bubbles), and colliding with bubbles
+      body = BodyFactory.Instance.CreateRectangleBody(bodyWidth, bodyHeight, 1);
+      body.IsStatic = true;
+
+      Geom geom = GeomFactory.Instance.CreateRectangleGeom(body, bodyWidth, bodyHeight);
+      geom.CollisionCategories = CollisionCategory.Cat2;
+      geom.CollidesWith = CollisionCategory.Cat1;
+    }
 
     public void Initialize(Level level, CollisionEventHandler collisionEventHandler)
     {

@@ -24,7 +24,7 @@ namespace DinosaurVocabularySlaughter.Menus
         public void Reset()
         {
             credits = new List<Credit>();
-            StreamReader file = new StreamReader("Content\\Words\\Credits.txt");
+            StreamReader file = new StreamReader("Content/Words/Credits.txt");
             index = 0;
             string line;
             while ((line = file.ReadLine()) != null)

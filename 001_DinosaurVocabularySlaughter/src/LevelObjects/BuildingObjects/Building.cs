@@ -1,4 +1,3 @@
-using DinosaurVocabularySlaughter.Content;
 using DinosaurVocabularySlaughter.Data;
 using FarseerGames.FarseerPhysics.Collisions;
 using GameGlobals;

@@ -9,7 +9,6 @@ using GameGlobals;
 using FarseerGames.FarseerPhysics.Factories;
 using FarseerGames.FarseerPhysics.Collisions;
 using FarseerGames.FarseerPhysics;
-using DinosaurVocabularySlaughter.Graphics;
 using DinosaurVocabularySlaughter.Data;
 using System;
 

@@ -61,9 +61,9 @@ namespace DinosaurVocabularySlaughter.LevelObjects.DictionaryObjects {
 
         private static void Load(out char[,] wordArray, out Dictionary<char, LetterInfo> letterInfos) {
             /* Load wordArray */
-            FileStream stream = new FileStream(@"Content\Words\Words.txt", FileMode.Open, FileAccess.Read);
+            FileStream stream = new FileStream(@"Content/Words/Words.txt", FileMode.Open, FileAccess.Read);
             StreamReader reader = new StreamReader(stream);
-            wordArray = new char[439081, 45];
+            wordArray = new char[File.ReadLines(@"Content/Words/Words.txt").Count(), 45];
             string dummyString;
             int dummyInt = 0;
 
@@ -79,7 +79,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.DictionaryObjects {
 
             /* Load letterInfos */
             XmlDocument document = new XmlDocument();
-            document.Load(@"Content\Words\Letters.xml");
+            document.Load(@"Content/Words/Letters.xml");
 
             letterInfos = new Dictionary<char, LetterInfo>();
 

@@ -23,7 +23,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.DictionaryObjects
                 if (thoughtBubbles == null)
                 {
                     XmlDocument xmlDocument = new XmlDocument();
-                    xmlDocument.Load("Content\\Words\\PeopleSentences.xml");
+                    xmlDocument.Load("Content/Words/PeopleSentences.xml");
 
                     thoughtBubbles = new Dictionary<Person.EmotionalState, List<ThoughtBubble>>();
 

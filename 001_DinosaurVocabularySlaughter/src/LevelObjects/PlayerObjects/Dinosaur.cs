@@ -611,7 +611,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.PlayerObjects
         /// </summary>
         public void ShootFireball()
         {
-            if (fireball.CurrentState == Fireball.State.Disabled && level.CurrentGameMode == Level.GameMode.BonusRound)
+            if (fireball.CurrentState == Fireball.State.Flying && level.CurrentGameMode == Level.GameMode.BonusRound)
                 return;
 
             fireball.Body.ResetDynamics();

@@ -1,4 +1,3 @@
-using DinosaurVocabularySlaughter.Content;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System;
