@@ -128,8 +128,13 @@ namespace DinosaurVocabularySlaughter.Tests
             play.Press(Buttons.A);
             play.Until(() => tutorial.CurrentObject.Id == "WordInfo");
             Assert.Equal("wave", string.Concat(level.WordBubbles.Select(bubble => bubble.Letter)));
-            play.Press(Buttons.A, Buttons.A, Buttons.B);
+            play.Press(Buttons.A);
+            Assert.Equal("DamageInfo", tutorial.CurrentObject.Id);
+            // A tutorial word that ranks among the top words (no level HUD to announce it)
+            GameData.Instance.BigWords[GameData.Instance.BigWords.Count - 1] = new BigWord("Tiny", "cat");
+            play.Press(Buttons.A, Buttons.B);
             play.Until(() => tutorial.CurrentObject.Id == "BuildingHit");
+            Assert.Contains(GameData.Instance.BigWords, bigWord => bigWord.Word == "wave");
 
             play.Press(Buttons.Start);
             play.Settle();
@@ -405,6 +410,11 @@ namespace DinosaurVocabularySlaughter.Tests
 
                 play.ToMainMenu();
                 Assert.Equal((9, false), (GameData.CurrentPlayer.CurrentLevel, GameData.CurrentPlayer.GamepadVibration));
+
+                // A copy that can't be read: the shipped player data is read instead
+                File.WriteAllText(file, "<Data><Players>");
+                play.ToMainMenu();
+                Assert.Equal((0, 10), (GameData.CurrentPlayer.CurrentLevel, GameData.Instance.Highscores.Count));
             }
             finally
             {

@@ -74,6 +74,15 @@ namespace DinosaurVocabularySlaughter.Tests
             Assert.Equal(Level.State.Normal, level.CurrentState);
             Assert.True(level.TimePaused >= 1500);
             Assert.InRange(timeLeft - level.TimeLeft, -500, 500);
+
+            // The chopper's wait is given the paused time once: after its next flight it waits its interval, no more
+            Chopper chopper = level.Chopper;
+            chopper.Crash(false);
+            Play.Set(chopper, "crashTime", DateTime.Now.AddSeconds(-8));
+            play.Until(() => chopper.CurrentState == Chopper.State.Waiting);
+            Play.Set(chopper, "lastAppearanceTime", DateTime.Now.AddMilliseconds(-(float)Play.Get(chopper, "nextAppearanceInterval") - 100));
+            play.Frames(1);
+            Assert.NotEqual(Chopper.State.Waiting, chopper.CurrentState);
         }
 
         [Fact]

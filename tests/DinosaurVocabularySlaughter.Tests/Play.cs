@@ -80,6 +80,14 @@ namespace DinosaurVocabularySlaughter.Tests
         }
 
         /// <summary>
+        /// Writes a non-public field.
+        /// </summary>
+        public static void Set(object owner, string name, object value)
+        {
+            owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(owner, value);
+        }
+
+        /// <summary>
         /// Empties the dictionary's letter bag: it is filled anew from Letters.xml on the next letter dealt.
         /// </summary>
         public static void EmptyLetterBag()

@@ -50,6 +50,7 @@ namespace DinosaurVocabularySlaughter.Tests
             data.BigWords = new List<BigWord> { new BigWord("Rex", "explosion"), new BigWord("Dino", "giant"), new BigWord("Tiny", "city") };
 
             Assert.Equal(rank >= 0, data.CheckBigWord(word, data.GetWordPower(word)));
+            Assert.False(data.CheckBigWord(word, data.GetWordPower(word)));
 
             Assert.Equal(rank, data.BigWords.FindIndex(bigWord => bigWord.Word == word));
             Assert.Equal(rank < 0 ? "city" : "giant", data.BigWords[2].Word);

@@ -154,6 +154,7 @@ namespace DinosaurVocabularySlaughter.CutSequences
                         }
                         else
                         {
+                            startTime = System.DateTime.Now;
                             CurrentState = State.Displaying;
                         }
                     }

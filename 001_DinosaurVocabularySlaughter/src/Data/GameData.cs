@@ -70,7 +70,7 @@ namespace DinosaurVocabularySlaughter.Data
         {
             try
             {
-                StorageContainer sc;
+                StorageContainer sc = null;
                 string fileName = null;
 
                 try
@@ -94,12 +94,21 @@ namespace DinosaurVocabularySlaughter.Data
                     fileName = "Content/PlayerData/PlayerData.xml";
                 }
 
-                FileStream fs = File.Open(fileName, FileMode.Open, FileAccess.Read);
-
                 XmlDocument doc = new XmlDocument();
-                doc.Load(fs);
-
-                fs.Close();
+                try
+                {
+                    using FileStream fs = File.Open(fileName, FileMode.Open, FileAccess.Read);
+                    doc.Load(fs);
+                }
+                catch (Exception)
+                {
+                    //The storage device's copy can't be read: the shipped player data is read instead
+                    doc.Load("Content/PlayerData/PlayerData.xml");
+                }
+                finally
+                {
+                    if (sc != null) { sc.Dispose(); }
+                }
 
                 XmlNode dataNode = doc.ChildNodes[1];
                 XmlNode playersNode = dataNode.ChildNodes[0];
@@ -177,14 +186,12 @@ namespace DinosaurVocabularySlaughter.Data
 
                 if (GameGlobals.Globals.Instance.StorageDevice != null)
                 {
-                    StorageContainer sc = GameGlobals.Globals.Instance.StorageDevice.OpenContainer("Dinosaur");
+                    using StorageContainer sc = GameGlobals.Globals.Instance.StorageDevice.OpenContainer("Dinosaur");
 
                     string savePath = sc.Path + "/Content/PlayerData/";
                     if (!Directory.Exists(savePath)) { Directory.CreateDirectory(savePath); }
 
                     doc.Save(savePath + "PlayerData.xml");
-
-                    sc.Dispose();
                 }
 
                 return true;
@@ -234,7 +241,7 @@ namespace DinosaurVocabularySlaughter.Data
             int i = 0;
             for (int j = BigWords.Count - 1; j >= 0; j--)
             {
-                if (GetWordPower(BigWords[j].Word) <= wordPower)
+                if (GetWordPower(BigWords[j].Word) <= wordPower && BigWords[j].Word != word)
                 {
                     i = j;
                 }

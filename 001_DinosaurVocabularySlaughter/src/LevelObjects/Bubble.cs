@@ -485,10 +485,10 @@ namespace DinosaurVocabularySlaughter.LevelObjects
                     Bubble b = (Bubble)connector;
                     if (b != this)
                     {
-                        if (SearchJointList(level.PhysicsSimulator.JointList, body, b.Body) == null &&
-                            SearchJointList(level.PhysicsSimulator.JointAddList, body, b.Body) == null) 
+                        if (SearchJointList(level.PhysicsSimulator.JointList, bubble.Body, b.Body) == null &&
+                            SearchJointList(level.PhysicsSimulator.JointAddList, bubble.Body, b.Body) == null) 
                         {
-                            joint = new RevoluteJoint(body, b.Body, (body.Position + b.Body.Position) / 2);
+                            joint = new RevoluteJoint(bubble.Body, b.Body, (bubble.Body.Position + b.Body.Position) / 2);
                             level.PhysicsSimulator.Add(joint);
                         }
                     }

@@ -136,6 +136,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
 			bubble.Body.IgnoreGravity = true;
 			bubble.Body.Geoms[0].CollisionEnabled = true;
 			bubble.CurrentState = Bubble.State.InChopper;
+			bubble.Body.Geoms[0].OnCollision -= OnGeometryCollision;
 			if (bubble.ExplosionParticleEffect != null)
 			{
 				Level.ExplosionParticleEffectCache.Enqueue(bubble.ExplosionParticleEffect);
@@ -153,6 +154,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
 			{ bubbles[0].CurrentPower = Bubble.Power.None; }
 			wordFound = false;
 			lastAppearanceTime = System.DateTime.Now;
+			pausedTime = 0;
 			if (showImmediately)
 			{
 				CurrentState = State.CreatingBubbles;

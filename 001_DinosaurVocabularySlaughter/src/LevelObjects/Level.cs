@@ -1479,7 +1479,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
                     }
 
                     //Check if level is lost
-                    if ((TimeToComplete != -1) && (CurrentState == State.Normal || CurrentGameMode == GameMode.Endless) &&
+                    if ((TimeToComplete != -1) && (CurrentState == State.Normal || (CurrentGameMode == GameMode.Endless && CurrentState != State.LevelWon)) &&
                         (DateTime.Now - StartTime).TotalMilliseconds > TimeToComplete)
                     {
                         //If level is lost because normal game timer has expired, set to lost
@@ -1777,7 +1777,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
 
                 power = GameData.Instance.GetWordPower(word);
 
-                if (GameData.Instance.CheckBigWord(word, power))
+                if (GameData.Instance.CheckBigWord(word, power) && LevelInfoManager != null)
                 {
                     LevelInfoManager.AddWord(word);
                 }
@@ -2144,6 +2144,8 @@ namespace DinosaurVocabularySlaughter.LevelObjects
             }
 
             tutorial = null;
+
+            spriteBatch.Dispose();
         }
     }
 }

@@ -35,7 +35,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.BuildingObjects
                 {
                     LightsOn = false;
                     backRect = backDarkRect;
-                    if (Level.SmokeParticleEffectCache.Count > 0 && Globals.Instance.Random.Next(3) == 2)
+                    if (smokeParticleEffect == null && Level.SmokeParticleEffectCache.Count > 0 && Globals.Instance.Random.Next(3) == 2)
                     {
                         smokeParticleEffect = Level.SmokeParticleEffectCache.Dequeue();
                         (smokeParticleEffect[0] as ConeEmitter).Direction = -(float)Math.PI / 2;
@@ -77,6 +77,8 @@ namespace DinosaurVocabularySlaughter.LevelObjects.BuildingObjects
 
         public void Reset(Level level, int buildingType, int blockType, Color tintColor)
         {
+            Destroy();
+            this.Person = null;
             this.BuildingType = buildingType;
             this.BlockType = blockType;
             this.TintColor = tintColor;

@@ -89,11 +89,13 @@ namespace DinosaurVocabularySlaughter.LevelObjects.DictionaryObjects {
         }
 
         public void FillLetters() {
+            bool fillVowels = vowelLetters.Count == 0;
+            bool fillConsonants = consonantLetters.Count == 0;
             foreach(char letter in this.letterInfos.Keys) {
                 for(int i = 0; i < letterInfos[letter].Count; i++) {
                     if(IsVowel(letter)) {
-                        vowelLetters.Add(letter);
-                    } else {
+                        if(fillVowels) vowelLetters.Add(letter);
+                    } else if(fillConsonants) {
                         consonantLetters.Add(letter);
                     }
                 }
@@ -120,7 +122,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.DictionaryObjects {
 
         public string GetRandomWord() {
             string word;
-            int num = Globals.Instance.Random.Next(words.GetUpperBound(0));
+            int num = Globals.Instance.Random.Next(words.GetLength(0));
 
             word = "";
 

@@ -1082,6 +1082,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.PlayerObjects
             LetterSlots = null;
             BellyLetters = null;
             fireball = null;
+            fireballLaunchFxInstance.Dispose();
         }
         /// <summary>
         /// The dinosaurs state.

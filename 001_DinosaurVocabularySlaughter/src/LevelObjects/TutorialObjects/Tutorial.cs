@@ -118,7 +118,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.TutorialObjects
           "by appending more letter bubbles." }, null);
       sequence.Add("WordInfo");
 
-      TutorialTip tutorialTip = new TutorialTip(level, "WordInfo", new string[] {
+      TutorialTip tutorialTip = new TutorialTip(level, "DamageInfo", new string[] {
           "A word causes more damage to a building",
           "if it's close to it.",
           "",
@@ -129,8 +129,8 @@ namespace DinosaurVocabularySlaughter.LevelObjects.TutorialObjects
       tutorialTip.DisplayArrow = true;
       tutorialTip.ArrowPosition = new Vector2(280, 620);
       tutorialTip.ArrowRotation = MathHelper.ToRadians(180);
-      tutorialObjects["WordInfo"] = tutorialTip;
-      sequence.Add("WordInfo");
+      tutorialObjects["DamageInfo"] = tutorialTip;
+      sequence.Add("DamageInfo");
 
       TutorialTipShootFireball tutorialTipShootFireball = new TutorialTipShootFireball(level, "ShootFireball",
         new string[] {

@@ -9,6 +9,7 @@ namespace ProjectMercury.Modifiers
     {
         private DinosaurVocabularySlaughter.LevelObjects.Level level;
         private Vector2 previousScreenOffset;
+        private int processedCount;
 
         public override Modifier DeepCopy()
 		{
@@ -32,7 +33,12 @@ namespace ProjectMercury.Modifiers
             {
                 particle->Position.X -= Level.ScreenOffset.X - PreviousScreenOffset.X;
                 particle->Position.Y -= Level.ScreenOffset.Y - PreviousScreenOffset.Y;
-                PreviousScreenOffset = Level.ScreenOffset;
+                //Every live particle of the emitter moves before the offset is taken as seen
+                if (++processedCount >= ((ProjectMercury.Emitters.Emitter)tag).ActiveParticlesCount)
+                {
+                    processedCount = 0;
+                    PreviousScreenOffset = Level.ScreenOffset;
+                }
             }
         }
 	}
