@@ -422,8 +422,8 @@ namespace DinosaurVocabularySlaughter.LevelObjects
                     {
                         position = (body.Position + connector.Body.Position) / 2 - level.ScreenOffset;
                     }
-                    Vector2 vector = body.Position - connector.Body.Position;
-                    spriteBatch.Draw(Globals.Instance.Textures["Connection"].texture, position, null, tintColor, (float)Math.Atan2(vector.Y, vector.X), Globals.Instance.Textures["Connection"].origin, MathHelper.Min(0.5f * (body.Position - ((connector is Column) ? position : connector.Body.Position)).Length() / (Bubble.RADIUS + ((connector is Column) ? -10 : 10)), 1), SpriteEffects.None, 0.4f);
+                    Vector2 direction = body.Position - connector.Body.Position;
+                    spriteBatch.Draw(Globals.Instance.Textures["Connection"].texture, position, null, tintColor, (float)Math.Atan2(direction.Y, direction.X), Globals.Instance.Textures["Connection"].origin, MathHelper.Min(0.5f * (body.Position - ((connector is Column) ? position : connector.Body.Position)).Length() / (Bubble.RADIUS + ((connector is Column) ? -10 : 10)), 1), SpriteEffects.None, 0.4f);
                 }
             }
 
@@ -650,18 +650,18 @@ namespace DinosaurVocabularySlaughter.LevelObjects
                     {
                         level.PhysicsSimulator.Remove(showingSpring);
 
-                        string left = "", 
-                               right = "";
+                        string reversedWord = "", 
+                               shownWord = "";
                         if (wordBubbles != null)
                             for (int i = wordBubbles.Count - 1; i >= 0; i--)
                             {
-                                left += wordBubbles[i].Letter;
-                                right = wordBubbles[i].Letter + right;
+                                reversedWord += wordBubbles[i].Letter;
+                                shownWord = wordBubbles[i].Letter + shownWord;
                             }
 
-                        if (left != "" && left != right && Dictionary.Instance.Contains(left))
+                        if (reversedWord != "" && reversedWord != shownWord && Dictionary.Instance.Contains(reversedWord))
                         {
-                            wordIndex = left.Length - 1 - wordIndex;
+                            wordIndex = reversedWord.Length - 1 - wordIndex;
                             StartShowingWord();
                             wordBubbles = null;
                         }
@@ -833,7 +833,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
             // The bubble chains that have been finished are now checked to see if they contain a word
             // It's important that the longest word is picked first, so make the search a descending search
             List<BubbleWordInfo> wordInfos = new List<BubbleWordInfo>();
-            foreach (List<Bubble> bubbles1 in finishedBubbles)
+            foreach (List<Bubble> chain in finishedBubbles)
             {
                 String word = "";
                 String reverseWord = "";
@@ -842,11 +842,11 @@ namespace DinosaurVocabularySlaughter.LevelObjects
                 // far right side letters.  Translates into the regular word composition.
                 // By starting with index 0 in the word composition, we only build words from the right 
                 // to the left, so the reverse composition is needed as well.
-                foreach (Bubble bubble2 in bubbles1) {
-                    word += bubble2.Letter;
-                    reverseWord = bubble2.Letter + reverseWord;
+                foreach (Bubble bubble in chain) {
+                    word += bubble.Letter;
+                    reverseWord = bubble.Letter + reverseWord;
                     if (word.Length > 2)
-                        wordInfos.Add(new BubbleWordInfo(bubbles1, word, reverseWord));
+                        wordInfos.Add(new BubbleWordInfo(chain, word, reverseWord));
                 }
             }
 

@@ -57,7 +57,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
                 {
                     foreach (Bubble bubble in bubbles)
                         if (!bubble.InChopper)
-                            level.Dinosaur.ReturnBobble(bubble);
+                            level.Dinosaur.ReturnBubble(bubble);
 
                     Destroyed = true;
                 }

@@ -1572,7 +1572,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
                             {
                                 if (!FlyingFromExplosionBubbles[i].InChopper)
                                 {
-                                    dinosaur.ReturnBobble(FlyingFromExplosionBubbles[i]);
+                                    dinosaur.ReturnBubble(FlyingFromExplosionBubbles[i]);
                                 }
 
                                 FlyingFromExplosionBubbles.RemoveAt(i);
@@ -1966,7 +1966,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
                 bubble.ExplodeAlone(0, radius);
             }
 
-            SearchForDettachedBubbles();
+            SearchForDetachedBubbles();
         }
 
         /// <summary>
@@ -1984,7 +1984,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
         /// <summary>
         /// Launches every attached bubble that is no longer connected to a standing column
         /// </summary>
-        public void SearchForDettachedBubbles()
+        public void SearchForDetachedBubbles()
         {
             foreach (Building building in Buildings)
             {

@@ -6,10 +6,10 @@ namespace DinosaurVocabularySlaughter.Menus {
             float menuX = 300;
             float menuY = 350;
 
-            Vector2 barSize = new Vector2(550, 42);
+            Vector2 sliderPosition = new Vector2(550, 42);
 
-            this.Options.Add(new SliderMenuOption("FxVolume", new Vector2(menuX, menuY), "Fx Volume", barSize, 0));
-            this.Options.Add(new SliderMenuOption("MusicVolume", new Vector2(menuX, menuY + 50), "Music Volume", barSize, 0));
+            this.Options.Add(new SliderMenuOption("FxVolume", new Vector2(menuX, menuY), "Fx Volume", sliderPosition, 0));
+            this.Options.Add(new SliderMenuOption("MusicVolume", new Vector2(menuX, menuY + 50), "Music Volume", sliderPosition, 0));
             this.Options.Add(new TextMenuOption("GamepadVibration", new Vector2(menuX, menuY + 100), ""));
             this.Options.Add(new TextMenuOption("BackToMainMenu", new Vector2(menuX, menuY + 150), "Return to Main Menu"));
 

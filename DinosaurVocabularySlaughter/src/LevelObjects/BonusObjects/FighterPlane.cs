@@ -41,7 +41,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.BonusObjects
         private ParticleEffect smokeParticleEffect;
         private ParticleEffect explosionParticleEffect;
 
-        private float x;
+        private float startTime;
 
         public FarseerGames.FarseerPhysics.Dynamics.Body Body
         {
@@ -69,8 +69,8 @@ namespace DinosaurVocabularySlaughter.LevelObjects.BonusObjects
 
         public float StartTime
         {
-            get { return x; }
-            set { x = value; }
+            get { return startTime; }
+            set { startTime = value; }
         }
 
         #region  Initialization

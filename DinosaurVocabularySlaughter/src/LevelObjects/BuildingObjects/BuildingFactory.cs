@@ -10,7 +10,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.BuildingObjects
     {
         public static List<Building> GenerateBuildings(Level level)
         {
-            List<Building> list = new List<Building>();
+            List<Building> buildings = new List<Building>();
             int totalFloors;
             int buildingCount;
             if (level.CurrentState == Level.State.Tutorial)
@@ -46,7 +46,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.BuildingObjects
             if ((level.CurrentState != Level.State.Tutorial) && (level.CurrentGameMode == Level.GameMode.Endless))
             {
 				townNumber = GameGlobals.Globals.Instance.Random.Next(4);
-                list.Add(new Building(level, townNumber, (level.Buildings.Count > 0 ? (level.Buildings[level.Buildings.Count - 1].PositionX + 250f) : level.Dinosaur.DistanceDinosaurToBuilding) + 125f, (int)MathHelper.Max(10f, MathHelper.Min(50f, (level.ScreenOffset.X / 100f)))));
+                buildings.Add(new Building(level, townNumber, (level.Buildings.Count > 0 ? (level.Buildings[level.Buildings.Count - 1].PositionX + 250f) : level.Dinosaur.DistanceDinosaurToBuilding) + 125f, (int)MathHelper.Max(10f, MathHelper.Min(50f, (level.ScreenOffset.X / 100f)))));
             }
             else
             {
@@ -54,10 +54,10 @@ namespace DinosaurVocabularySlaughter.LevelObjects.BuildingObjects
                 {
 					townNumber = GameData.CurrentPlayer.CurrentLevel / 5;
 					townNumber = GameGlobals.Globals.Instance.Random.Next((int)MathHelper.Min(4, MathHelper.Max(2, townNumber)));
-                    list.Add(new Building(level, townNumber, ((level.CurrentState == Level.State.Tutorial) ? 500f : level.Dinosaur.DistanceDinosaurToBuilding) + 150f + (i * 300), floorCounts[i]));
+                    buildings.Add(new Building(level, townNumber, ((level.CurrentState == Level.State.Tutorial) ? 500f : level.Dinosaur.DistanceDinosaurToBuilding) + 150f + (i * 300), floorCounts[i]));
                 }
             }
-            return list;
+            return buildings;
         }
     }
 

@@ -64,14 +64,14 @@ namespace DinosaurVocabularySlaughter.LevelObjects.DictionaryObjects {
             FileStream stream = new FileStream(@"Content/Words/Words.txt", FileMode.Open, FileAccess.Read);
             StreamReader reader = new StreamReader(stream);
             wordArray = new char[File.ReadLines(@"Content/Words/Words.txt").Count(), 45];
-            string dummyString;
-            int dummyInt = 0;
+            string line;
+            int wordIndex = 0;
 
-            while((dummyString = reader.ReadLine()) != null) {
-                for(int j = 0; j < dummyString.Length; j++) {
-                    wordArray[dummyInt, j] = dummyString[j];
+            while((line = reader.ReadLine()) != null) {
+                for(int j = 0; j < line.Length; j++) {
+                    wordArray[wordIndex, j] = line[j];
                 }
-                dummyInt++;
+                wordIndex++;
             }
 
             reader.Close();
@@ -106,12 +106,12 @@ namespace DinosaurVocabularySlaughter.LevelObjects.DictionaryObjects {
             if(this.consonantLetters.Count == 0 || this.vowelLetters.Count == 0) {
                 this.FillLetters();
             }
-            List<char> Letters = consonant ? this.consonantLetters : this.vowelLetters;
+            List<char> letters = consonant ? this.consonantLetters : this.vowelLetters;
             char letter;
-            int index = Globals.Instance.Random.Next(Letters.Count);
+            int index = Globals.Instance.Random.Next(letters.Count);
 
-            letter = Letters[index];
-            Letters.RemoveAt(index);
+            letter = letters[index];
+            letters.RemoveAt(index);
 
             return letter;
         }
@@ -122,12 +122,12 @@ namespace DinosaurVocabularySlaughter.LevelObjects.DictionaryObjects {
 
         public string GetRandomWord() {
             string word;
-            int num = Globals.Instance.Random.Next(words.GetLength(0));
+            int wordIndex = Globals.Instance.Random.Next(words.GetLength(0));
 
             word = "";
 
-            for(int i = 0; words[num, i] != '\0' && i < words.GetUpperBound(1); i++) {
-                word += words[num, i];
+            for(int i = 0; words[wordIndex, i] != '\0' && i < words.GetUpperBound(1); i++) {
+                word += words[wordIndex, i];
             }
             return word;
         }

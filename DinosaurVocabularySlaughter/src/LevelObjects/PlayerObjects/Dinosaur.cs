@@ -541,10 +541,10 @@ namespace DinosaurVocabularySlaughter.LevelObjects.PlayerObjects
         }
 
         /// <summary>
-        /// Gets the mouth rotation.
+        /// Gets the mouth direction.
         /// </summary>
         /// <returns></returns>
-        private Vector2 GetMouthRotation()
+        private Vector2 GetMouthDirection()
         {
             return new Vector2(
                 (float)Math.Cos(mouthRotation - MathHelper.ToRadians(15)),
@@ -580,7 +580,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.PlayerObjects
             b.Body.Position = GetMouthPosition();
 
             b.AddToLevel();
-            b.Body.ApplyForce(SHOOTING_FORCE * GetMouthRotation());
+            b.Body.ApplyForce(SHOOTING_FORCE * GetMouthDirection());
 
             ShotBubbles.Add(b);
 
@@ -617,7 +617,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.PlayerObjects
             fireball.Body.ResetDynamics();
             fireball.Body.Position = GetMouthPosition();
             level.PhysicsSimulator.Add(fireball.Body);
-            fireball.Body.ApplyForce(SHOOTING_FORCE * GetMouthRotation());
+            fireball.Body.ApplyForce(SHOOTING_FORCE * GetMouthDirection());
 
             fireball.CurrentState = Fireball.State.Flying;
 
@@ -671,7 +671,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.PlayerObjects
 
                     if (CurrentState == State.Normal &&
                         Data.GameData.CurrentPlayer != null && Data.GameData.CurrentPlayer.CurrentDifficulty != Difficulty.Hard)
-                        ballTrajectory.Update(GetMouthPosition(), SHOOTING_FORCE * GetMouthRotation());
+                        ballTrajectory.Update(GetMouthPosition(), SHOOTING_FORCE * GetMouthDirection());
 
                     #region Legs and arms back in the down position
 
@@ -971,7 +971,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.PlayerObjects
         /// Returns the bubble to cache.
         /// </summary>
         /// <param name="bubble">The bubble.</param>
-        public void ReturnBobble(Bubble bubble)
+        public void ReturnBubble(Bubble bubble)
         {
             foreach (Connector c in bubble.Connections)
             {
@@ -1008,10 +1008,10 @@ namespace DinosaurVocabularySlaughter.LevelObjects.PlayerObjects
         /// <param name="bubble">The bubble.</param>
         private void ResetBubble(Bubble bubble)
         {
-            foreach (Building blding in level.Buildings)
+            foreach (Building building in level.Buildings)
             {
-                if (blding.AttachedBubbles.Contains(bubble))
-                    blding.AttachedBubbles.Remove(bubble);
+                if (building.AttachedBubbles.Contains(bubble))
+                    building.AttachedBubbles.Remove(bubble);
             }
 
             if (ShotBubbles.Contains(bubble))
