@@ -49,8 +49,8 @@ namespace DinosaurVocabularySlaughter
             #region Graphics
 
             graphics = new GraphicsDeviceManager(this);
-            graphics.PreferredBackBufferWidth = 1280;
-            graphics.PreferredBackBufferHeight = 720;
+            graphics.PreferredBackBufferWidth = GameGlobals.Globals.SCREEN_RESOLUTION_X;
+            graphics.PreferredBackBufferHeight = GameGlobals.Globals.SCREEN_RESOLUTION_Y;
             Content.RootDirectory = "Content";
 
             #endregion

@@ -1,6 +1,7 @@
 using DinosaurVocabularySlaughter.CutSequences;
 using DinosaurVocabularySlaughter.Input;
 using DinosaurVocabularySlaughter.LevelObjects;
+using GameGlobals;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
@@ -189,7 +190,7 @@ namespace DinosaurVocabularySlaughter.CutSequences
                     {
                         cutObjects.Add(new ImageCutObject(
                             "BlackScreen",
-                            new Vector2(1280, 720) / 2,
+                            new Vector2(Globals.SCREEN_RESOLUTION_X, Globals.SCREEN_RESOLUTION_Y) / 2,
                             null,
                             0,
                             10000)

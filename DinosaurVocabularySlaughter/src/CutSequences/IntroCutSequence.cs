@@ -1,5 +1,6 @@
 using DinosaurVocabularySlaughter.CutSequences;
 using DinosaurVocabularySlaughter.Input;
+using GameGlobals;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
@@ -38,7 +39,7 @@ namespace DinosaurVocabularySlaughter.CutSequences
         {
             ImageCutObject image = new ImageCutObject(
                 "SplashScreen",
-                new Vector2(1280, 720) / 2,
+                new Vector2(Globals.SCREEN_RESOLUTION_X, Globals.SCREEN_RESOLUTION_Y) / 2,
                 null,
                 0,
                 5000);
@@ -46,7 +47,7 @@ namespace DinosaurVocabularySlaughter.CutSequences
             cutObjects.Add(image);
             ImageCutObject oldImage = new ImageCutObject(
                 "IntroBackground1",
-                new Vector2(1280, 720) / 2,
+                new Vector2(Globals.SCREEN_RESOLUTION_X, Globals.SCREEN_RESOLUTION_Y) / 2,
                 image,
                 0,
                 15000);
@@ -66,7 +67,7 @@ namespace DinosaurVocabularySlaughter.CutSequences
                 ));
             image = new ImageCutObject(
                 "IntroBackground2",
-                new Vector2(1280, 720) / 2,
+                new Vector2(Globals.SCREEN_RESOLUTION_X, Globals.SCREEN_RESOLUTION_Y) / 2,
                 oldImage,
                 0,
                 10000);
@@ -86,7 +87,7 @@ namespace DinosaurVocabularySlaughter.CutSequences
                 ));
             oldImage = new ImageCutObject(
                 "IntroBackground3",
-                new Vector2(1280, 720) / 2,
+                new Vector2(Globals.SCREEN_RESOLUTION_X, Globals.SCREEN_RESOLUTION_Y) / 2,
                 image,
                 0,
                 8000);
@@ -113,7 +114,7 @@ namespace DinosaurVocabularySlaughter.CutSequences
                 ));
             image = new ImageCutObject(
                 "IntroBackground4",
-                new Vector2(1280, 720) / 2,
+                new Vector2(Globals.SCREEN_RESOLUTION_X, Globals.SCREEN_RESOLUTION_Y) / 2,
                 oldImage,
                 0,
                 12000);
@@ -121,19 +122,19 @@ namespace DinosaurVocabularySlaughter.CutSequences
             cutObjects.Add(CreatePaperObject(oldImage, 10000));
             cutObjects.Add(new ImageCutObject(
                 "Meme1",
-                new Vector2(1280, 720) / 2,
+                new Vector2(Globals.SCREEN_RESOLUTION_X, Globals.SCREEN_RESOLUTION_Y) / 2,
                 oldImage,
                 0,
                 4000));
             cutObjects.Add(new ImageCutObject(
                 "Meme2",
-                new Vector2(1280, 720) / 2,
+                new Vector2(Globals.SCREEN_RESOLUTION_X, Globals.SCREEN_RESOLUTION_Y) / 2,
                 oldImage,
                 4000,
                 4000));
             cutObjects.Add(new ImageCutObject(
                 "Meme3",
-                new Vector2(1280, 720) / 2,
+                new Vector2(Globals.SCREEN_RESOLUTION_X, Globals.SCREEN_RESOLUTION_Y) / 2,
                 oldImage,
                 8000,
                 4000));

@@ -206,7 +206,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
 			{ randomWord = "range"; }
 			else if (!showImmediately)
 			{ randomWord = Dictionary.Instance.GetRandomWord(); }
-			if (randomWord.Length <= 3 || randomWord.Length > 8)
+			if (randomWord.Length <= 3 || randomWord.Length > MAX_LETTER_COUNT)
 			{ return false; }
 			Bubble bubble;
 			List<char> possibleLetters = new List<char>();
@@ -403,13 +403,13 @@ namespace DinosaurVocabularySlaughter.LevelObjects
 				else
 				{
 					bubbles[i].Body.IgnoreGravity = false;
-					bubbles[i].Body.ApplyForce(new Vector2(-100000 - Globals.Instance.Random.Next(MINIMUM_APPEARANCE_INTERVAL), 0));
+					bubbles[i].Body.ApplyForce(new Vector2(-100000 - Globals.Instance.Random.Next(50000), 0));
 					level.PhysicsSimulator.Add(bubbles[i].Body);
 					bubbles[i].Body.Geoms[0].CollisionEnabled = false;
 				}
 			}
 			body.IgnoreGravity = false;
-			body.ApplyForce(new Vector2(-100000 - Globals.Instance.Random.Next(MINIMUM_APPEARANCE_INTERVAL), 0));
+			body.ApplyForce(new Vector2(-100000 - Globals.Instance.Random.Next(50000), 0));
 			body.Geoms[0].CollisionEnabled = false;
 			if (wordFound)
 			{
@@ -426,10 +426,10 @@ namespace DinosaurVocabularySlaughter.LevelObjects
 						bubble.CurrentPower = Bubble.Power.Explosives;
 						break;
 					case Bubble.Power.FireEater:
-						level.SetActivePower(Bubble.Power.FireEater, 18000);
+						level.SetActivePower(Bubble.Power.FireEater, Bubble.FIRE_EATER_DURATION);
 						break;
 					case Bubble.Power.DoubleDamage:
-						level.SetActivePower(Bubble.Power.DoubleDamage, 50000);
+						level.SetActivePower(Bubble.Power.DoubleDamage, Bubble.DOUBLE_DAMAGE_DURATION);
 						break;
 					case Bubble.Power.OhTehNos:
 						level.SetActivePower(Bubble.Power.OhTehNos, 0);

@@ -20,7 +20,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects {
             : base(level) {
             scrollSpeed = new Vector2(1, 0);
             tintColor = new Color(255, 255, 255, 64);
-            destinationRect = new Rectangle(0, 0, 1280, 720);
+            destinationRect = new Rectangle(0, 0, Globals.SCREEN_RESOLUTION_X, Globals.SCREEN_RESOLUTION_Y);
             destinationRect2 = new Rectangle(0, 0, destinationRect.Width, destinationRect.Height);
             scrollOffset = Vector2.Zero;
         }

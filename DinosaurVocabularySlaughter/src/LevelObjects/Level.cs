@@ -1128,7 +1128,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
                     FighterPlanes = new List<FighterPlane>();
 
                     float timeCounter = 0;
-                    while (timeCounter < initialTimeToComplete - MUSIC_CHECK_INTERVAL)
+                    while (timeCounter < initialTimeToComplete - 5000)
                     {
                         if (timeCounter > BONUS_ROUND_INTRO_TIME)
                         {
@@ -1568,7 +1568,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
                     {
                         for (int i = 0; i < FlyingFromExplosionBubbles.Count; i++)
                         {
-                            if (FlyingFromExplosionBubbles[i].Body.Position.Y > 720 * 2)
+                            if (FlyingFromExplosionBubbles[i].Body.Position.Y > Globals.SCREEN_RESOLUTION_Y * 2)
                             {
                                 if (!FlyingFromExplosionBubbles[i].InChopper)
                                 {

@@ -283,7 +283,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
                         this.bloodParticleEffect.Update((float)gameTime.ElapsedGameTime.TotalSeconds);
                     }
 
-                    if (this.body.Position.Y > 720 + 720)
+                    if (this.body.Position.Y > Globals.SCREEN_RESOLUTION_Y + Globals.SCREEN_RESOLUTION_Y)
                     {
                         this.Destroyed = true;
                     }

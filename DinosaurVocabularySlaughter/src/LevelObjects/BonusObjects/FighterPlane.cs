@@ -175,7 +175,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.BonusObjects
                     }
                 }
 
-                if (body.Position.X < -400 || body.Position.Y > 720 + height / 2.0f)
+                if (body.Position.X < -400 || body.Position.Y > Globals.SCREEN_RESOLUTION_Y + height / 2.0f)
                 {
                     Level.SmokeParticleEffectCache.Enqueue(smokeParticleEffect);
                     Level.ExplosionParticleEffectCache.Enqueue(explosionParticleEffect);

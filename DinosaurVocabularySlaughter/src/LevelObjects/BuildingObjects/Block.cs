@@ -38,7 +38,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.BuildingObjects
                     if (smokeParticleEffect == null && Level.SmokeParticleEffectCache.Count > 0 && Globals.Instance.Random.Next(3) == 2)
                     {
                         smokeParticleEffect = Level.SmokeParticleEffectCache.Dequeue();
-                        (smokeParticleEffect[0] as ConeEmitter).Direction = -(float)Math.PI / 2;
+                        (smokeParticleEffect[0] as ConeEmitter).Direction = -MathHelper.PiOver2;
                     }
                     if (Person != null)
                     {

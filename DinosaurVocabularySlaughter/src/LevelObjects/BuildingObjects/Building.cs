@@ -65,7 +65,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.BuildingObjects
         }
         public override void Draw(SpriteBatch spriteBatch)
         {
-            if (PositionX - level.ScreenOffset.X - 48 < 1280)
+            if (PositionX - level.ScreenOffset.X - 48 < Globals.SCREEN_RESOLUTION_X)
             {
                 for (int i = 0; i < Columns.Count; i++)
                 {
@@ -82,7 +82,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.BuildingObjects
         }
         public void DrawOnTop(SpriteBatch spriteBatch)
         {
-            if (PositionX - level.ScreenOffset.X < 1280)
+            if (PositionX - level.ScreenOffset.X < Globals.SCREEN_RESOLUTION_X)
             {
                 for (int i = 0; i < Columns.Count; i++)
                 {
@@ -95,7 +95,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.BuildingObjects
         }
         public override void Update(GameTime gameTime)
         {
-            if (PositionX - level.ScreenOffset.X < 1280)
+            if (PositionX - level.ScreenOffset.X < Globals.SCREEN_RESOLUTION_X)
             {
                 foreach (Bubble attachment in AttachedBubbles)
                 {

@@ -164,7 +164,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.PlayerObjects
         public override void Draw(SpriteBatch spriteBatch)
         {
             if (level.CurrentState == Level.State.Normal && level.CurrentGameMode == Level.GameMode.BonusRound
-                && (DateTime.Now - level.StartTime).TotalMilliseconds < 3000)
+                && (DateTime.Now - level.StartTime).TotalMilliseconds < Level.BONUS_ROUND_INTRO_TIME)
             { } // Don't display anything
             else
             {
@@ -185,7 +185,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.PlayerObjects
                 if (level.CurrentGameMode == Level.GameMode.Normal || level.CurrentGameMode == Level.GameMode.BonusRound)
                 {
                     spriteBatch.DrawString(Globals.Instance.Fonts["LevelInfo"], "Level", new Vector2(130, 70), textColor, 0, Vector2.Zero, 0.45f, SpriteEffects.None, 1);
-                    spriteBatch.DrawString(Globals.Instance.Fonts["LevelInfo"], GameData.CurrentPlayer.CurrentLevel + "/" + 30, new Vector2(130, 100), textColor, 0, Vector2.Zero, 0.5f, SpriteEffects.None, 1);
+                    spriteBatch.DrawString(Globals.Instance.Fonts["LevelInfo"], GameData.CurrentPlayer.CurrentLevel + "/" + Globals.LEVEL_COUNT, new Vector2(130, 100), textColor, 0, Vector2.Zero, 0.5f, SpriteEffects.None, 1);
 
                     spriteBatch.DrawString(Globals.Instance.Fonts["LevelInfo"], "Points", new Vector2(130, 150), textColor, 0, Vector2.Zero, 0.45f, SpriteEffects.None, 1);
                     string pointsString = (GameData.CurrentPlayer.CurrentPoints + this.Points).ToString("##,0");
