@@ -67,17 +67,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
         /// <summary>
         /// Deletegates and events.
         /// </summary>
-        OnBubbleStateChange bp;
-        public event OnBubbleStateChange OnStateChange {
-			[System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.Synchronized )]
-			add 				{ 
-				bp += value; 
-			}
-			[System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.Synchronized )]
-			remove {
-				bp -= value; 
-			}
-		}
+        public event OnBubbleStateChange OnStateChange;
 
         private struct BubbleWordInfo
         {
@@ -179,7 +169,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
                   InChopper = true;
               }
               this.stateChangeTime = DateTime.Now;
-              if (bp != null) bp(this);
+              if (OnStateChange != null) OnStateChange(this);
           } 
         }
 
@@ -219,7 +209,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
         public static Body CreateBody()
         {
             Body body = BodyFactory.Instance.CreateCircleBody(RADIUS, 10);
-            Geom geom = GeomFactory.Instance.CreateCircleGeom(body, RADIUS, 16, 10);
+            GeomFactory.Instance.CreateCircleGeom(body, RADIUS, 16, 10);
             return body;
         }
 
@@ -677,7 +667,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
                     if (explosionParticleEffect != null) explosionParticleEffect.Update((float)gameTime.ElapsedGameTime.TotalSeconds);
 
                     tintColor.A = (byte)MathHelper.Max(0, tintColor.A - 4);
-                    letterTintColor.A = letterShadowTintColor.A = tintColor.A = letterPowerTintColor.A = tintColor.A;
+                    letterTintColor.A = letterShadowTintColor.A = letterPowerTintColor.A = tintColor.A;
 
                     if (!InChopper || CurrentPower == Power.None)
                     {

@@ -414,7 +414,6 @@ namespace DinosaurVocabularySlaughter.LevelObjects
 			if (wordFound)
 			{
 				level.ExplodingWords.Add(new ExplodingWord(level, bubbles));
-				Bubble bubble;
 				switch (bubbles[0].CurrentPower)
 				{
 					case Bubble.Power.Time:
@@ -422,8 +421,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
 						{ level.LevelInfoManager.AddTime(60000); }
 						break;
 					case Bubble.Power.Explosives:
-						bubble = level.Dinosaur.LetterSlots[level.Dinosaur.SelectedIndex].NextBubble;
-						bubble.CurrentPower = Bubble.Power.Explosives;
+						level.Dinosaur.LetterSlots[level.Dinosaur.SelectedIndex].NextBubble.CurrentPower = Bubble.Power.Explosives;
 						break;
 					case Bubble.Power.FireEater:
 						level.SetActivePower(Bubble.Power.FireEater, Bubble.FIRE_EATER_DURATION);

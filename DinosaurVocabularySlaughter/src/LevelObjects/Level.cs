@@ -1941,7 +1941,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects
                             }
 
                             column.CurrentState = Column.State.Imploding;
-                            column.Body.MomentOfInertia = 2e+07f;
+                            column.Body.MomentOfInertia = 20000000f;
                             column.Body.IsStatic = false;
                             column.Body.Geoms[0].CollisionEnabled = false;
 

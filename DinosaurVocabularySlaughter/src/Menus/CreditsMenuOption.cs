@@ -39,11 +39,11 @@ namespace DinosaurVocabularySlaughter.Menus
         {
             foreach (Credit credit in credits)
             {
-                Globals.Instance.DrawShadedString(spriteBatch, (!credit.Text.StartsWith("$B$")) ? Globals.Instance.Fonts["Credits"] : Globals.Instance.Fonts["CreditsBig"],
-                    (!credit.Text.StartsWith("$B$")) ? credit.Text : credit.Text.Substring(3), credit.Position, credit.TintColor, credit.BackTintColor,
+                Globals.Instance.DrawShadedString(spriteBatch, credit.Text.StartsWith("$B$") ? Globals.Instance.Fonts["CreditsBig"] : Globals.Instance.Fonts["Credits"],
+                    credit.Text.StartsWith("$B$") ? credit.Text.Substring(3) : credit.Text, credit.Position, credit.TintColor, credit.BackTintColor,
                     0, Vector2.Zero, 1f, SpriteEffects.None, 1, 3f);
-                spriteBatch.DrawString((!credit.Text.StartsWith("$B$")) ? Globals.Instance.Fonts["Credits"] : Globals.Instance.Fonts["CreditsBig"],
-                    (!credit.Text.StartsWith("$B$")) ? credit.Text : credit.Text.Substring(3), credit.Position, credit.TintColor,
+                spriteBatch.DrawString(credit.Text.StartsWith("$B$") ? Globals.Instance.Fonts["CreditsBig"] : Globals.Instance.Fonts["Credits"],
+                    credit.Text.StartsWith("$B$") ? credit.Text.Substring(3) : credit.Text, credit.Position, credit.TintColor,
                     0, Vector2.Zero, 1f, SpriteEffects.None, 1);
             }
         }

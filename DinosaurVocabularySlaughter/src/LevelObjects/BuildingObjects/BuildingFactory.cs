@@ -26,7 +26,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.BuildingObjects
             else
             {
                 totalFloors = GameData.CurrentPlayer.CurrentLevel*15;
-                buildingCount = (int)MathHelper.Min(12f, (int)MathHelper.Max(1f, ((float)totalFloors / 20f) + (GameGlobals.Globals.Instance.Random.Next((int) ((float)totalFloors/20f)))));
+                buildingCount = (int)MathHelper.Min(12f, (int)MathHelper.Max(1f, (totalFloors / 20f) + (GameGlobals.Globals.Instance.Random.Next((int) (totalFloors/20f)))));
             }
 			int floors = (int)(totalFloors / buildingCount * 0.75f);
 			List<int> floorCounts = new List<int>();

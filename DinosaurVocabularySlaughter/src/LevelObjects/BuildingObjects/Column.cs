@@ -95,7 +95,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.BuildingObjects
         {
             for (int index = 0; index < Blocks.Count; index++)
             {
-                Blocks[index].Draw(spriteBatch, GetBlockPosition(index), previousColumn != null && previousColumn.CurrentState == Column.State.Normal ? previousColumn.Blocks.Count - 1 >= index : false, index < Blocks.Count - 1, nextColumn != null && nextColumn.CurrentState == Column.State.Normal ? nextColumn.Blocks.Count - 1 >= index : false);
+                Blocks[index].Draw(spriteBatch, GetBlockPosition(index), previousColumn != null && previousColumn.CurrentState == Column.State.Normal && previousColumn.Blocks.Count - 1 >= index, index < Blocks.Count - 1, nextColumn != null && nextColumn.CurrentState == Column.State.Normal && nextColumn.Blocks.Count - 1 >= index);
             }
         }
 
@@ -103,7 +103,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.BuildingObjects
         {
             for (int index = 0; index < Blocks.Count; index++)
             {
-                Blocks[index].DrawOnTop(spriteBatch, GetBlockPosition(index), previousColumn != null && previousColumn.CurrentState == State.Normal ? previousColumn.Blocks.Count - 1 >= index : false, index < Blocks.Count - 1, nextColumn != null && nextColumn.CurrentState == Column.State.Normal ? nextColumn.Blocks.Count - 1 >= index : false);
+                Blocks[index].DrawOnTop(spriteBatch, GetBlockPosition(index), previousColumn != null && previousColumn.CurrentState == State.Normal && previousColumn.Blocks.Count - 1 >= index, index < Blocks.Count - 1, nextColumn != null && nextColumn.CurrentState == Column.State.Normal && nextColumn.Blocks.Count - 1 >= index);
             }
         }
 

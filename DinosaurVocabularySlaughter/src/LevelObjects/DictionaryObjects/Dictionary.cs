@@ -33,20 +33,16 @@ namespace DinosaurVocabularySlaughter.LevelObjects.DictionaryObjects {
 
                 for(i = 0; i <= words.GetUpperBound(1) && i < word.Length; i++) {
                     if(words[mid, i] > word[i]) {
-                        found = BinarySearch(word, left, mid - 1);
-                        return found;
+                        return BinarySearch(word, left, mid - 1);
                     } else if(words[mid, i] < word[i]) {
-                        found = BinarySearch(word, mid + 1, right);
-                        return found;
+                        return BinarySearch(word, mid + 1, right);
                     }
                 }
 
                 if(words[mid, i] == 0 && i < word.Length) {
-                    found = BinarySearch(word, mid + 1, right);
-                    return found;
+                    return BinarySearch(word, mid + 1, right);
                 } else if(words[mid, i] != 0 && i >= word.Length) {
-                    found = BinarySearch(word, left, mid - 1);
-                    return found;
+                    return BinarySearch(word, left, mid - 1);
                 }
                 
                 found = true;

@@ -421,7 +421,7 @@ namespace DinosaurVocabularySlaughter.LevelObjects.PlayerObjects
             // Draw the head
             spriteBatch.Draw(GameGlobals.Globals.Instance.Textures["DinosaurHead" +
                 (CurrentState != State.Dying ?
-                    (!(level.ActivePower != Bubble.Power.FireEater && level.CurrentGameMode != Level.GameMode.BonusRound) ? (CurrentState == State.Tickled ? "Tickled" : "FireEater") : (showEyelid ? "Eyelid" : ""))
+                    ((level.ActivePower == Bubble.Power.FireEater || level.CurrentGameMode == Level.GameMode.BonusRound) ? (CurrentState == State.Tickled ? "Tickled" : "FireEater") : (showEyelid ? "Eyelid" : ""))
                     : "Dead")].texture,
                     Position + headPosition - level.ScreenOffset, null, Color.White,
                     mouthRotation,

@@ -61,18 +61,14 @@ namespace DinosaurVocabularySlaughter.LevelObjects.PlayerObjects
         // This is called at the plane has been destroyed
         public void AddPoints(int points)
         {
-            if (level.CurrentGameMode == Level.GameMode.Endless)
-            {
-            }
-            else
+            if (level.CurrentGameMode != Level.GameMode.Endless)
                 pointsToAdd.Add(points);
         }
 
         // Time is added if a minute power up was acquired
         public void AddTime(float time)
         {
-            int intTime = (int)(time / 1000);
-            timeToAdd.Add(intTime);
+            timeToAdd.Add((int)(time / 1000));
         }
 
         // Words are added if you got a new top word
